@@ -3,6 +3,7 @@ using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
 using Torritix.TechHub.DiagnosticResults;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.TelemetryData;
 using Torritix.TechHub.Sdk.Metadata;
 using static Torritix.TechHub.Common.CommodityDataCommonFormat;
 
