@@ -250,7 +250,7 @@ namespace Torritix.TechHub.Plugins
                     IProgress<ProgressUpdate> progress,
                     CancellationToken cancellationToken)
         {
-            var datatypeGuid = new KeyboardDiagnosticResult().Metadata.GetDatatypeGuid();
+            var datatypeGuid = new ChargerDiagnosticResult().Metadata.GetDatatypeGuid();
             // Devices come from the base class for the requested item ids; an empty list ends the
             // run with no results.
             var devices = base.GetDeviceStatus(datatypeGuid, itemIDs, progress, GetTestName(), GetTestKey(), 0);
@@ -331,8 +331,8 @@ namespace Torritix.TechHub.Plugins
                 REKey = REKey
             };
 
-            // The token is passed only to Task.Run; once the body has started, cancellation is
-            // observed only by InvokeUI.
+            // The token is passed to Task.Run; once the body has started, cancellation is observed
+            // by InvokeUI and by the wait for the screen's status.
             return await Task.Run(async () =>
             {
                 // A clone is reported so later edits to progressData do not change an update the
@@ -383,10 +383,11 @@ namespace Torritix.TechHub.Plugins
                             // The mapped system id is sent to the screen; an unmapped item id
                             // throws and is turned into an Error result below.
                             await _uiEngineInterfaceProxy.InvokeUI(IdmName, 0, GetItemIdMappedValue(itemId), subtestParams, cancellationToken);
-                            // Polls once per second until the screen reports a non-empty status.
+                            // Polls once per second until the screen reports a non-empty status or
+                            // the run is cancelled.
                             while (status == string.Empty)
                             {
-                                await Task.Delay(TimeSpan.FromSeconds(1));
+                                await Task.Delay(TimeSpan.FromSeconds(1), cancellationToken);
                                 status = await _uiEngineInterfaceProxy.GetTestStatus();
                             }
 

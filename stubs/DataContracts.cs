@@ -63,14 +63,6 @@ namespace Torritix.TechHub.DiagnosticResults
         public DiagnosticResult OverallResult { get; set; }
     }
 
-    /// <summary>
-    /// Result of the keyboard diagnostic, another plug-in's datatype.
-    /// </summary>
-    public class KeyboardDiagnosticResult
-    {
-        public Metadata Metadata { get; } = new Metadata(new Guid("e788c0ec-caa0-4b5a-92e2-efa0faba9635"));
-    }
-
     public class DiagnosticResult
     {
         public int Iteration { get; set; }

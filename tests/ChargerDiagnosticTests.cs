@@ -44,7 +44,7 @@ namespace ChargerDiagnosticPlugin.Tests
         /// <summary>
         /// Runs the charger test on the given ids, answering the screens with the given lines.
         /// </summary>
-        private static (List<DiagnosticsDatatypeItem<ChargerDiagnosticResult>>, List<ProgressUpdate>, string) RunTest(List<string> itemIds, string answers, int processId)
+        private static (List<DiagnosticsDatatypeItem<ChargerDiagnosticResult>>, List<ProgressUpdate>, string) RunTest(List<string> itemIds, string answers, int processId, CancellationToken cancellationToken = default)
         {
             var screens = new StringWriter();
             Console.SetIn(new StringReader(answers));
@@ -59,7 +59,7 @@ namespace ChargerDiagnosticPlugin.Tests
                 },
             };
             var progress = new RecordingProgress();
-            var results = LoadPlugin(new CommonPlatformServices()).RunDiagnosticAsync<ChargerDiagnosticResult>(itemIds, arguments, progress, CancellationToken.None).Result;
+            var results = LoadPlugin(new CommonPlatformServices()).RunDiagnosticAsync<ChargerDiagnosticResult>(itemIds, arguments, progress, cancellationToken).Result;
             return (results, progress.Updates, screens.ToString());
         }
 
@@ -156,7 +156,7 @@ namespace ChargerDiagnosticPlugin.Tests
         }
 
         [Fact]
-        public void RunDiagnostic_ReportsAnAbsentIdAndAsksAgainOnAnEmptyAnswer()
+        public async Task RunDiagnostic_ReportsAnAbsentIdAndAsksAgainOnAnEmptyAnswerUntilCancelled()
         {
             UseDevice(new { Configuration = new[] { "Charger,AC,Barrel" } });
 
@@ -165,6 +165,10 @@ namespace ChargerDiagnosticPlugin.Tests
             Assert.True(Assert.Single(results).Result.OverallResult.Result);
             var last = updates.Last();
             Assert.Equal(("Charger_7", ResultType.NoDevice, true), (last.DeviceId, last.Result, last.IsDiagnosticCompleted));
+
+            // A screen that never answers ends in an Error once the run is cancelled.
+            var (cancelled, _, _) = await Task.Run(() => RunTest(new List<string>() { "Charger_0" }, new string('\n', 100), Environment.ProcessId, new CancellationTokenSource(TimeSpan.FromSeconds(2)).Token)).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal("Error", Assert.Single(cancelled).Result.OverallResult.ResultString);
         }
 
         [Fact]
