@@ -162,12 +162,12 @@ namespace Torritix.TechHub.Plugins
             // Keys are positional, so their order follows the order of GetValidItemIds; three ids
             // give Charger_0, Charger_1 and Charger_2.
             Dictionary<string, string> itemIdMap = new Dictionary<string, string>();
-            var nics = ChargerWrapper.GetValidItemIds();
+            var chargerIds = ChargerWrapper.GetValidItemIds();
             // Zip pairs each id with its index; a duplicate id still gets its own key because the
             // index differs.
-            foreach ((string nic, int index) in nics.Zip(Enumerable.Range(0, nics.Count)))
+            foreach ((string chargerId, int index) in chargerIds.Zip(Enumerable.Range(0, chargerIds.Count)))
             {
-                itemIdMap[$"Charger_{index}"] = nic;
+                itemIdMap[$"Charger_{index}"] = chargerId;
             }
 
             return itemIdMap;
