@@ -370,8 +370,8 @@ namespace Torritix.TechHub.Plugins
                             var subtestParams = new List<SubTestParam>();
                             // Parameters come from the sub-test whose key matches the diagnostic's
                             // test key; if none match, an empty list is passed.
-                            var subTestList = _allSubTests?.FirstOrDefault(x => x.Key == diagnosticInfo.DiagTestKey);
-                            subTestList?.Parameters?.ForEach(parameter =>
+                            var subTest = _allSubTests?.FirstOrDefault(x => x.Key == diagnosticInfo.DiagTestKey);
+                            subTest?.Parameters?.ForEach(parameter =>
                             {
                                 subtestParams.Add(new SubTestParam()
                                 {
