@@ -272,7 +272,7 @@ namespace Torritix.TechHub.Plugins
             {
                 // Computed before the device is handled; with four devices the values are 25, 50,
                 // 75 and 100.
-                int progressPercentage = (int)((double)(deviceIndex * 100) / totalDeviceCount);
+                int progressPercentage = deviceIndex * 100 / totalDeviceCount;
                 if (!isDiagnosticsSupported)
                 {
                     // Unsupported devices get a not-supported progress update but no entry in the
