@@ -58,7 +58,7 @@ public class ChargerInfoRetriever : DebugExProperty, IChargerInfoRetriever
         }
         catch (Exception e)
         {
-            _log.Error("Failure executing the Charger Telemetry Data Collection.").Debug(e, nameof(CollectData));
+            _log.Error(ChargerDiagnostic.CollectErrorMessage).Debug(e, nameof(CollectData));
             return new List<CommodityDataCommonFormat>();
         }
     }
@@ -91,7 +91,7 @@ public class ChargerInfoRetriever : DebugExProperty, IChargerInfoRetriever
         catch (Exception e)
         {
             // Returning null here makes CollectData produce no telemetry for this run.
-            _log.Error("Failure during Charger diagnostic").Debug(e, nameof(GetChargerInfo) + ": An exception occurred while creating GetChargerInfo.");
+            _log.Error(ChargerDiagnostic.ErrorMessage).Debug(e, nameof(GetChargerInfo) + ": An exception occurred while creating GetChargerInfo.");
             return null;
         }
     }
