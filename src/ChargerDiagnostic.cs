@@ -439,7 +439,7 @@ namespace Torritix.TechHub.Plugins
         }
 
         /// <summary>
-        /// GetDiagnosticArgs for Charger test
+        /// Gets the diagnostics of the Charger test
         /// </summary>
         /// <param name="commodityType">COMMODITY_TYPE enumeration having commodity id</param>
         /// <returns>DIAGNOSTIC_INFO structure having Diagnostic details</returns>
